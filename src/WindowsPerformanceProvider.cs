@@ -185,7 +185,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
         /// <summary>
         /// Returns false only when LoadNext reports no more events. If LoadNext throws, the error
         /// is logged, bOperationStatus is set to false and true is returned, so the loop keeps
-        /// going and skips that step.
+        /// going and skips that step. If it throws again right after, the reader is taken as
+        /// broken and the exception goes to the caller, so the loop can't run forever.
         /// </summary>
         private bool GetObjectIsValid(ref ProviderDataQuery query, ref bool bOperationStatus)
         {
@@ -200,6 +201,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
             catch (Exception ex)
             {
                 LOG.Info(ex.Message);
+                if (!bOperationStatus)
+                {
+                    throw;
+                }
                 bOperationStatus = false;
             }
 
@@ -220,13 +225,12 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
             try
             {
                 ProviderDataQuery query = GetDataQuery(config);
-                // False here means the last LoadNext threw. The flag is reset and nothing is read
-                // for that step.
+                // False here means the last LoadNext threw. Nothing is read for that step, and the
+                // flag stays false until a LoadNext succeeds.
                 while (GetObjectIsValid(ref query, ref bOperationStatus))
                 {
                     if (!bOperationStatus)
                     {
-                        bOperationStatus = true;
                         continue;
                     }
                     try

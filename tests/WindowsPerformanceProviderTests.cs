@@ -95,10 +95,12 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider.
             Assert.Contains("<EventID>4702</EventID><Level>3</Level>", Application);
         }
 
-        [Fact]
-        public void UnreadableChannel_ReportsErrorWith4701AndSavesNoState()
+        [Theory]
+        [InlineData("<Event>")]
+        [InlineData("<Event><System><TimeCreated SystemTime='never'/></System></Event><Event><System><TimeCreated SystemTime='never'/></System></Event>")]
+        public void UnreadableChannel_ReportsErrorWith4701AndSavesNoState(string channel)
         {
-            File.WriteAllText(ChannelFile, "<Event>");
+            File.WriteAllText(ChannelFile, channel);
             Run(new ListCollector());
 
             Assert.Contains("<EventID>4701</EventID><Level>2</Level>", Application);
