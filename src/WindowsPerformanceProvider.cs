@@ -99,7 +99,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
 
                 LOG.Error(exceptionMessage, e);
                 EventLogUtils.WriteEntryInEvents(
-                    string.Format(exceptionMessage, e.ToString()),
+                    string.Format("{0}: {1}", exceptionMessage, e.ToString()),
                     EventLogEntryType.Error,
                     WindowsEventCodes.WindowsPerformance_CollectNewDataClasses);
             }
