@@ -20,8 +20,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
     public class WindowsPerformanceProvider : Provider
     {
         /// <summary>
-        /// Holds one channel#endTime line per channel processed. AddToState adds to it and
-        /// WriteStates saves it in one go.
+        /// Holds one channel#endTime line per channel processed in the current run. It is emptied
+        /// when a run starts, AddToState adds to it and WriteStates saves it in one go.
         /// </summary>
         private readonly List<string> _newState = new List<string>();
 
@@ -78,6 +78,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
 
                 if (eventConfigs != null)
                 {
+                    _newState.Clear();
                     foreach (EventFilterOption eventConfig in eventConfigs)
                     {
                         CollectChannelDataClasses(dataClasscollector, eventConfig, stateFile);

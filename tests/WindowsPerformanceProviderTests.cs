@@ -59,7 +59,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider.
         {
             File.WriteAllText(ChannelFile, Event(100, DateTime.UtcNow.AddDays(-1)));
             DateTime before = DateTime.Now;
-            Run(new ListCollector());
+            var provider = Run(new ListCollector());
 
             string[] state = File.ReadAllText(StatePath).Split('#');
             Assert.Equal(CHANNEL, state[0]);
@@ -69,8 +69,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider.
             File.AppendAllText(ChannelFile, Event(101, DateTime.UtcNow));
             Thread.Sleep(20);
             var collector = new ListCollector();
-            Run(collector);
+            Run(collector, provider);
             Assert.Equal(101, Assert.Single(collector.Records).WinEventID);
+            Assert.Single(File.ReadAllLines(StatePath));
         }
 
         [Fact]
@@ -126,9 +127,12 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider.
             Assert.Null(TaConfigurationFile.Instance.ReadList<EventFilterOption>("providers.Missing.filters"));
         }
 
-        private WindowsPerformanceProvider Run(ListCollector collector)
+        /// <summary>
+        /// One scheduled run, of a new provider unless the service's loaded one is given.
+        /// </summary>
+        private WindowsPerformanceProvider Run(ListCollector collector, WindowsPerformanceProvider provider = null)
         {
-            var provider = new WindowsPerformanceProvider();
+            provider = provider ?? new WindowsPerformanceProvider();
             provider.CollectNewDataClasses(new ProviderStateFile(StatePath), collector);
             return provider;
         }
