@@ -237,7 +237,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
                     try
                     {
                         DateTime eventDate = GetLocalIncidentTime(query);
-                        DateTime eventRecordedDate = GetEventReordedTime(query);
+                        DateTime eventRecordedDate = GetEventRecordedTime(query);
 
                         string providerChannel = query.ReadString("Channel");
                         // Events recorded after endDate are left out here. The next run starts
@@ -346,7 +346,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
         /// </summary>
         /// <param name="query">Provider DataQuery</param>
         /// <returns>Provider EventRecordedTime</returns>
-        private DateTime GetEventReordedTime(ProviderDataQuery query)
+        private DateTime GetEventRecordedTime(ProviderDataQuery query)
         {
             DateTime reportedTimeMiliseconds = new DateTime();
             string value = string.Empty;
