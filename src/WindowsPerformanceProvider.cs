@@ -312,7 +312,6 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
         /// <returns>Local Incident Time </returns>
         private DateTime GetLocalIncidentTime(ProviderDataQuery query)
         {
-            DateTime reportedTimeMiliseconds = new DateTime();
             string value = string.Empty;
             try
             {
@@ -321,13 +320,12 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
                 {
                     // DateTime.Parse uses the current culture. A value with a UTC marker or offset
                     // comes back converted to local time.
-                    reportedTimeMiliseconds = DateTime.Parse(value);
+                    return DateTime.Parse(value);
                 }
                 else
                 {
                     throw new Exception("Unable to get 'IncidentTimeUtc' from Data-Query");
                 }
-                return reportedTimeMiliseconds;
             }
             catch (Exception ex)
             {
@@ -348,20 +346,18 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
         /// <returns>Provider EventRecordedTime</returns>
         private DateTime GetEventRecordedTime(ProviderDataQuery query)
         {
-            DateTime reportedTimeMiliseconds = new DateTime();
             string value = string.Empty;
             try
             {
                 value = query.ReadString("DateTime");
                 if (!string.IsNullOrEmpty(value))
                 {
-                    reportedTimeMiliseconds = DateTime.Parse(value);
+                    return DateTime.Parse(value);
                 }
                 else
                 {
                     throw new Exception("Unable to get 'IncidentTimeUtc' from Data-Query");
                 }
-                return reportedTimeMiliseconds;
             }
             catch (Exception ex)
             {
