@@ -247,7 +247,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
                         {
                             // The record's DateTime is the incident time, while the window check
                             // above uses the recorded time.
-                            WindowsPerformanceDataClass provider = new WindowsPerformanceDataClass()
+                            WindowsPerformanceDataClass dataClass = new WindowsPerformanceDataClass()
                             {
                                 DateTime = eventDate,
                                 BPBT = query.ReadLong("BPBT"),
@@ -274,7 +274,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
                                 DPath = query.ReadString("DPath")
                             };
 
-                            collector.Collect(this, provider, true);
+                            collector.Collect(this, dataClass, true);
                             this.DataClassCollected++;
                        }
                     }
