@@ -67,8 +67,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
         /// This method collects new data classes and inserts them with the data class collector object
         /// </summary>
         /// <param name="stateFile">State file with information about the last scan</param>
-        /// <param name="dataClasscollector">Data class collector object</param>
-        public override void CollectNewDataClasses(ProviderStateFile stateFile, IDataClassCollector dataClasscollector)
+        /// <param name="dataClassCollector">Data class collector object</param>
+        public override void CollectNewDataClasses(ProviderStateFile stateFile, IDataClassCollector dataClassCollector)
         {
             try
             {
@@ -81,7 +81,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
                     _newState.Clear();
                     foreach (EventFilterOption eventConfig in eventConfigs)
                     {
-                        CollectChannelDataClasses(dataClasscollector, eventConfig, stateFile);
+                        CollectChannelDataClasses(dataClassCollector, eventConfig, stateFile);
                     }
 
                     // State is written only after every channel is done. An exception escaping any
