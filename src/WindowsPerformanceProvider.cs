@@ -370,12 +370,12 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
         }
         
         /// <summary>
-        /// This method reads the last state file and return last data class date that has been collected specific event type
+        /// This method reads the last state file and return last data class date that has been collected for a specific channel
         /// </summary>
-        /// <param name="eventType">The specific event type to search in the last collected state</param>
+        /// <param name="channelName">The channel to search in the last collected state</param>
         /// <param name="stateFile">The last state file</param>
         /// <returns>Date time of the last data  class collected or null if not </returns>
-        protected DateTime? ReadLastDate(string eventType, ProviderStateFile stateFile)
+        protected DateTime? ReadLastDate(string channelName, ProviderStateFile stateFile)
         {
             string shortDate = null;
 
@@ -389,7 +389,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
                 foreach (string line in allLines)
                 {
                     String[] tokens = line.Split(STATE_FILE_SEPARATOR);
-                    if (tokens[0].Trim().Equals(eventType))
+                    if (tokens[0].Trim().Equals(channelName))
                     {
                         shortDate = tokens[1];
                         break;
