@@ -217,8 +217,8 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
         /// </summary>
         /// <param name="collector">Collector with the information about the machine and channel</param>
         /// <param name="config">Information about one channel need to be collected</param>
-        /// <param name="startDateTime">Speciphic date to start reading</param>
-        /// <param name="endDateTime">Speciphic date to end reading</param>
+        /// <param name="startDateTime">Specific date to start reading</param>
+        /// <param name="endDateTime">Specific date to end reading</param>
         private void CollectFromWindowsEventFile(IDataClassCollector collector, EventFilterOption config, DateTime startDateTime, DateTime endDateTime)
         {
             bool bOperationStatus = true;
