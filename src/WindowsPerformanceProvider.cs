@@ -153,7 +153,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.WindowsPerformanceProvider
             // Both bounds are converted to UTC in round-trip ("o") form for the XPath SystemTime
             // comparison. Both comparisons are strict, so the window excludes its own end points.
             string dateTimeFilter = " TimeCreated[@SystemTime > '" + lastStartDate.Value.ToUniversalTime().ToString("o") + "' and @SystemTime < '" + endDate.ToUniversalTime().ToString("o") + "']";
-            var query = config.Filter.ToString();
+            var query = config.Filter;
             // Only filters holding this placeholder are limited to the window. Any other filter
             // matches the whole channel on each run, bounded only by the recorded-time check
             // below.
